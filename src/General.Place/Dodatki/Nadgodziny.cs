@@ -1,0 +1,98 @@
+using Soneta.Kalend;
+using Soneta.Business;
+using Soneta.Kadry;
+using Soneta.Place;
+using System.Linq;
+using Soneta.Types;
+
+namespace dorbenor.general.place
+{
+    public static partial class Tools
+    {
+        public static Time OdchyłkiDoNadgodzinBezDoplaty(Soneta.Types.FromTo okres, Pracownik pracownik)
+        {
+            var result = Soneta.Types.Time.Zero;
+            KalkulatorPlanu kalk = pracownik.Czasy.KalkPlanu;
+            kalk.LoadOkres(okres);
+
+            string[] strefy = { "NDO", "NP", "" };
+
+            foreach (var day in okres)
+            {
+                var dayPlan = kalk[day];
+                var pracHistoria = pracownik.DniPracy[day];
+                if (pracHistoria != null && dayPlan.Definicja.Typ == TypDnia.Robi && (day.DayOfWeek != System.DayOfWeek.Sunday) && pracownik[day].Etat.Kalendarz.Features.GetBool("NadgodzinyBezDoplaty"))
+                {
+                    var strefyPracownika = pracHistoria.Strefy.Where(x => strefy.Contains(x.Definicja.Kod));
+                    foreach (var strefa in strefyPracownika)
+                    {
+                        result += strefa.Czas;
+                    }
+                }
+            }
+            return result;
+        }
+
+
+
+        public static Time OdchyłkiDoNadgodzin(Soneta.Types.FromTo okres, Pracownik pracownik)
+        {
+            var result = Soneta.Types.Time.Zero;
+            KalkulatorPlanu kalk = pracownik.Czasy.KalkPlanu;
+            kalk.LoadOkres(okres);
+            foreach (var day in okres)
+            {
+                var dayPlan = kalk[day];
+                var pracHistoria = pracownik.DniPracy[day];
+                if (pracHistoria == null)
+                {
+                    result += dayPlan.Czas;
+                }
+                else
+                {
+                    foreach (OkresNieobecności nieob in pracownik.Czasy.KalkPracy.Nieobecnosci(new FromTo(day, day), true))
+                    {
+                        Nieobecnosc nie = (Nieobecnosc)nieob;
+                        if (!nie.Całodzienna())
+                            result += nie.Czas;
+                    }
+                    result += pracHistoria.Czas;
+                    result += GetNdoAllDayTime(pracHistoria, pracownik.Session);
+                }
+            }
+
+            CzasDni norma = kalk.Norma(okres);
+            return result - norma.Czas;
+        }
+
+        public static Time GetNdoAllDayTime(DzienPracy dzien, Session ses)
+        {
+            var kadry = KadryModule.GetInstance(ses);
+
+
+            DefinicjaStrefy ndo = kadry.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
+            DefinicjaStrefy wodf = kadry.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
+            DefinicjaStrefy topp = null;
+            try
+            {
+                topp = kadry.Kalend.DefinicjeStref.WgKodu["ZWP"].FirstOrDefault();
+            }
+            catch
+            {
+                if (topp == null)
+                    topp = kadry.Kalend.DefinicjeStref[new System.Guid("d5ad8389-a2aa-4085-842e-0e0a473baa4f")];
+            }
+
+
+            if (topp != null)
+            {
+                return dzien.Strefy.Where(strefa => strefa.Definicja == ndo || strefa.Definicja == wodf || strefa.Definicja == topp).Aggregate(Time.Zero, (current, strefa) => current + strefa.Czas);
+            }
+            else
+            {
+                return dzien.Strefy.Where(strefa => strefa.Definicja == ndo || strefa.Definicja == wodf).Aggregate(Time.Zero, (current, strefa) => current + strefa.Czas);
+            }
+
+        }
+    }
+}

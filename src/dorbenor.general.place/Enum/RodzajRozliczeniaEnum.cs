@@ -1,0 +1,13 @@
+using Soneta.Types;
+
+namespace dorbenor.general.place.Enum
+{
+    public enum RodzajRozliczen
+    {
+        [Caption("WgDaty")]
+        WgDaty,
+
+        [Caption("WgOkresu")]
+        WgOkresowe
+    }
+}
