@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
+using dorbenor.general.place.Enum;
 using Soneta.Business;
 using Soneta.Kadry;
 using Soneta.Kalend;

@@ -27,7 +27,7 @@ namespace dorbenor.general.place.Nadgodziny
             switch (dzien.Definicja.Typ)
             {
                 case TypDnia.Wolny:
-                case TypDnia.Świąteczny:
+                case TypDnia.Święto:
                     {
                         foreach (Dzien.Strefa element in dzien)
                         {

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using dorbenor.general.place.Enum;
 using Soneta.Business;
 using Soneta.Kadry;
 using Soneta.Kalend;
@@ -224,7 +225,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
             foreach (var d in okres)
             {
                 var dzien = Praca[d];
-                t += dzien.GetNPTimeRozliczeniaDobowe(Praca.Pracownik.Session);
+                t += Tools.GetNPTimeRozliczeniaDobowe(dzien, Praca.Pracownik.Session);
             }
 
             return t > doRozliczenia ? doRozliczenia : t;
@@ -289,7 +290,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
             Praca.LoadOkres(okres);
             foreach (var d in okres)
             {
-                if (Praca[d].Definicja.Typ != TypDnia.Pracujący)
+                if (Praca[d].Definicja.Typ != TypDnia.Pracy)
                 {
                     DzienPracy dzien = Pracownik.DniPracy[d];
                     if (dzien != null)
@@ -450,7 +451,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             continue;
                         }
 
-                        Time czasNdo = dzień.GetNdoTime(Praca.Pracownik.Session);
+                        Time czasNdo = ToolsNdo.GetNdoTime(dzień, Praca.Pracownik.Session);
                         Time czas = dzień.Czas;
                         if (dzień.Count(x => x.Definicja.Kod == "ZWP") > 0)
                         {
@@ -465,7 +466,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                         var czasWMD = dzień.ZPrzeniesienia - dzień.DoPrzeniesienia - dzień.NiewliczaneDoNadgodzin - dzień.BezDopłatyDoNadgodzin;
                         Time norma = Time.Empty;
 
-                        if (dzień.Definicja.Typ == TypDnia.Sobota && priorytetPMD)
+                        if (dzień.Definicja.Typ == TypDnia.Wolny && priorytetPMD)
                         {
                             // norma uwarunkowana wypracowaniem pracy w dniu wolnym
                             norma = WyliczNormęDobową(ph, kalendarz, date, dzień);
@@ -488,7 +489,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
 
                         ZestawienieNadgodzin dzienneNadgodziny = default(ZestawienieNadgodzin);
 
-                        if (dzień.Definicja.Typ != TypDnia.Pracujący)
+                        if (dzień.Definicja.Typ != TypDnia.Pracy)
                         {
                             czas = Time.Zero;
                             DzienPracy dzieńPracy = ph.Pracownik.DniPracy[date];
@@ -502,7 +503,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                     }
                                 }
 
-                                if (config.NadgodzinySobotaRozliczenie == GeneralPlaceConfig.NadgodzinySobotaRozliczenieEnum.Wylaczony)
+                                if (config.NadgodzinySobotaRozliczenie == NadgodzinySobotaRozliczenie.WgKodeksu)
                                 {
                                     if (date.DayOfWeek == DayOfWeek.Saturday || dzień.Definicja.Kod == "DW-5")
                                     {
@@ -581,7 +582,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             {
                                 if (czasNdo >= norma)
                                 {
-                                    if (dzień.Definicja.Typ == TypDnia.Sobota)
+                                    if (dzień.Definicja.Typ == TypDnia.Wolny)
                                     {
                                         dzienneNadgodziny.n50 = czas;
                                         Log50(date, czas, "");
@@ -594,7 +595,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                             Log100(date, unpaid, "");
                                         }
                                     }
-                                    else if (dzień.Definicja.Typ == TypDnia.Wolny)
+                                    else if (dzień.Definicja.Typ == TypDnia.Święto)
                                     {
                                         dzienneNadgodziny.n100 = czas;
                                         Log100(date, czas, "");
@@ -607,7 +608,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                             Log100(date, unpaid, "");
                                         }
                                     }
-                                    else if (dzień.Definicja.Typ == TypDnia.Pracujący)
+                                    else if (dzień.Definicja.Typ == TypDnia.Pracy)
                                     {
                                         czas += czasNdo;
                                         if (czas > norma)
@@ -707,7 +708,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 Time norm;
                 switch (kalendarz.Nadgodziny.AlgorytmTygodniowa)
                 {
-                    case AlgorytmNorma.Plan:
+                    case AlgorytmNorma.Faktycznie:
                         {
                             Time time = Plan.Norma(okres).Czas;
                             Log.WriteLine("Norma: {0}", time);
@@ -717,7 +718,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                         }
                         break;
 
-                    case AlgorytmNorma.Tydzień:
+                    case AlgorytmNorma.Swiadczone:
                         {
                             Time time = NormaTygodniowa(ph, okres);
                             Log.WriteLine("Norma: {0}", time);
@@ -762,7 +763,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     double dni = 0;
                     foreach (Date d in przedziałBrzegowy)
                     {
-                        if (Plan[d].Definicja.Typ == TypDnia.Pracujący)
+                        if (Plan[d].Definicja.Typ == TypDnia.Pracy)
                         {
                             dni++;
                         }
@@ -775,7 +776,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     double święta = 0.0;
                     foreach (Date date in przedziałBrzegowy)
                     {
-                        if (Plan[date].Definicja.Typ == TypDnia.Wolny)
+                        if (Plan[date].Definicja.Typ == TypDnia.Święto)
                         {
                             święta += 1.0;
                         }
@@ -855,7 +856,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             && d < new Date(2012, 11, 01))
                             continue;
 
-                        if (kk[d].Definicja.Typ == TypDnia.Wolny)
+                        if (kk[d].Definicja.Typ == TypDnia.Święto)
                         {
                             świąteczne++;
                         }
@@ -878,7 +879,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     int święta = 0;
                     foreach (Date date2 in przedziałBrzegowy)
                     {
-                        if (date2.DayOfWeek != DayOfWeek.Sunday && kk[date2].Definicja.Typ == TypDnia.Wolny)
+                        if (date2.DayOfWeek != DayOfWeek.Sunday && kk[date2].Definicja.Typ == TypDnia.Święto)
                         {
                             święta += 1;
                         }
@@ -1011,10 +1012,10 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 {
                     switch (kalendarz.Nadgodziny.Rozliczanie)
                     {
-                        case RozliczanieNadgodzin.Bez50:
+                        case RozliczanieNadgodzin.N50:
                             dobowe.n50 += doRozliczenia;
                             break;
-                        case RozliczanieNadgodzin._2003:
+                        case RozliczanieNadgodzin.N50Do2003:
                             if (b2003)
                             {
                                 dobowe.n50 += doRozliczenia;
@@ -1030,7 +1031,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             dobowe.n50 += nadgodz50;
                             dobowe.n100 += doRozliczenia - nadgodz50;
                             break;
-                        case RozliczanieNadgodzin.Wszystko100:
+                        case RozliczanieNadgodzin.N100:
                             dobowe.n100 += doRozliczenia;
                             break;
                     }
@@ -1052,13 +1053,13 @@ namespace dorbenor.general.place.NadgodzinyOkres
             }
             switch (kalendarz.Nadgodziny.AlgorytmDobowa)
             {
-                case AlgorytmNorma.Plan:
+                case AlgorytmNorma.Faktycznie:
                     {
                         Time time2 = this.Plan[data].Czas;
                         if (time2 == Time.Zero)
                         {
                             global::Soneta.Kalend.Dzien dzień = this.Plan[data];
-                            if (((dzień != null) ? dzień.Definicja : null) != null && this.Plan[data].Definicja.Typ == TypDnia.Wolny)
+                            if (((dzień != null) ? dzień.Definicja : null) != null && this.Plan[data].Definicja.Typ == TypDnia.Święto)
                             {
                                 time2 = ph.Etat.NormaDobowa;
                             }
@@ -1080,9 +1081,9 @@ namespace dorbenor.general.place.NadgodzinyOkres
                         }
                         return time2;
                     }
-                case AlgorytmNorma.Tydzień:
+                case AlgorytmNorma.Swiadczone:
                     return ph.Etat.NormaDobowa;
-                case AlgorytmNorma.Brak:
+                case AlgorytmNorma.FaktyczniePresencja:
                     {
                         Time time2 = this.Plan[data].Czas;
                         if (time2 < ph.Etat.NormaDobowa)

@@ -21,7 +21,7 @@ namespace dorbenor.general.place
             {
                 var dayPlan = kalk[day];
                 var pracHistoria = pracownik.DniPracy[day];
-                if (pracHistoria != null && dayPlan.Definicja.Typ == TypDnia.Robi && (day.DayOfWeek != System.DayOfWeek.Sunday) && pracownik[day].Etat.Kalendarz.Features.GetBool("NadgodzinyBezDoplaty"))
+                if (pracHistoria != null && dayPlan.Definicja.Typ == TypDnia.Pracy && (day.DayOfWeek != System.DayOfWeek.Sunday) && pracownik[day].Etat.Kalendarz.Features.GetBool("NadgodzinyBezDoplaty"))
                 {
                     var strefyPracownika = pracHistoria.Strefy.Where(x => strefy.Contains(x.Definicja.Kod));
                     foreach (var strefa in strefyPracownika)

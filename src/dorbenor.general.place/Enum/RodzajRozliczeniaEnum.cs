@@ -8,6 +8,6 @@ namespace dorbenor.general.place.Enum
         WgDaty,
 
         [Caption("WgOkresu")]
-        WgOkresowe
+        WgOkresu
     }
 }

@@ -19,7 +19,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
             Time czyNrod = Time.Zero;
 
 
-            if ((dzien.Definicja.Typ == TypDnia.Okresowy) || (dzien.Definicja.Typ == TypDnia.Stały))
+            if ((dzien.Definicja.Typ == TypDnia.Wolny) || (dzien.Definicja.Typ == TypDnia.Święto))
             {
                 foreach (Dzien.Strefa strefa in dzien)
                 {
