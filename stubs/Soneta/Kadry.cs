@@ -1,5 +1,4 @@
 // Stand-in for enova365: Soneta.Kadry, employees with their contract history, allowances and days.
-using System.Collections;
 using Soneta.Business;
 using Soneta.Business.App;
 using Soneta.Kalend;
@@ -66,7 +65,7 @@ namespace Soneta.Kadry
     }
 
     /// <summary>Records in force by dates: before the first the first, after the last the last.</summary>
-    public class Historia<T> : IEnumerable<T>
+    public class Historia<T>
     {
         private readonly List<T> rows = new List<T>();
         private readonly Func<T, FromTo> okres;
@@ -81,8 +80,6 @@ namespace Soneta.Kadry
 
         public T this[Date data] => rows.LastOrDefault(r => okres(r).From <= data) ?? rows.FirstOrDefault();
         public IEnumerable<T> GetIntersectedRows(FromTo zakres) => rows.Where(r => (okres(r) * zakres) != FromTo.Empty);
-        public IEnumerator<T> GetEnumerator() => rows.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class CzasyPracownika

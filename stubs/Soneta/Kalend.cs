@@ -86,10 +86,9 @@ namespace Soneta.Kalend
         public string Kod { get; set; }
         /// <summary>Whether the zone counts into work time.</summary>
         public bool Wchodzi { get; set; }
-        public override string ToString() => Kod;
     }
 
-    public class DefinicjeStref : IEnumerable<DefinicjaStrefy>
+    public class DefinicjeStref
     {
         private readonly List<DefinicjaStrefy> definicje = new List<DefinicjaStrefy>();
 
@@ -97,8 +96,6 @@ namespace Soneta.Kalend
         public DefinicjaStrefy this[int id] => definicje.FirstOrDefault(d => d.ID == id);
         public DefinicjaStrefy this[Guid guid] => definicje.FirstOrDefault(d => d.Guid == guid);
         public ILookup<string, DefinicjaStrefy> WgKodu => definicje.ToLookup(d => d.Kod);
-        public IEnumerator<DefinicjaStrefy> GetEnumerator() => definicje.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DefinicjaDnia
@@ -329,15 +326,13 @@ namespace Soneta.Kalend
         public Time BezDopłatyDoNadgodzin { get; set; }
     }
 
-    public class DniPracy : IEnumerable<DzienPracy>
+    public class DniPracy
     {
         private readonly SortedDictionary<Date, DzienPracy> dni = new SortedDictionary<Date, DzienPracy>();
 
         public void Add(DzienPracy dzien) => dni.Add(dzien.Data, dzien);
         public DzienPracy this[Date data] => dni.TryGetValue(data, out var dzien) ? dzien : null;
         public IEnumerable<DzienPracy> this[FromTo okres] => dni.Values.Where(d => d.Data >= okres.From && d.Data <= okres.To);
-        public IEnumerator<DzienPracy> GetEnumerator() => dni.Values.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public readonly struct Odchylka

@@ -183,7 +183,6 @@ namespace Soneta.Types
         public static YearMonth operator +(YearMonth ym, int months) => new YearMonth(ym.index + months);
         public static YearMonth operator -(YearMonth ym, int months) => new YearMonth(ym.index - months);
         public static int operator -(YearMonth a, YearMonth b) => a.index - b.index;
-        public override string ToString() => $"{Year}-{Month:00}";
     }
 
     public readonly struct FromTime
@@ -284,6 +283,5 @@ namespace Soneta.Types
         }
 
         public static explicit operator double(Fraction f) => f.denominator == 0 ? 0 : (double)f.numerator / f.denominator;
-        public override string ToString() => $"{numerator}/{denominator}";
     }
 }
