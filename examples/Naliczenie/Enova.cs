@@ -21,7 +21,7 @@ namespace Naliczenie
         public readonly PracHistoria Historia;
         public readonly DefinicjaElementu Nadgodziny50, Nadgodziny100, DodatekFunkcyjny;
 
-        private static readonly string[] KodyWchodzace = { "PRA", "NP", "NP_", "PNt", "PNDW", "OWP", "ONG", "D", "LB" };
+        private static readonly string[] KodyWchodzace = { "PRA", "NP", "NP_", "PNt", "PNDW", "OWP", "ONG", "D", "LB", "PNS" };
         private static readonly string[] KodyNiewchodzace = { "NOD", "NDO", "ZWP" };
 
         public Enova(int rok, int miesiac)

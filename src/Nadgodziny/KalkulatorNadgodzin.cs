@@ -309,6 +309,7 @@ namespace dorbenor.general.place.Nadgodziny
                     s50 = Module.DefinicjeStref[DefinicjaStrefy.N50];
                     s100 = Module.DefinicjeStref[DefinicjaStrefy.N100];
                     sSW = Module.DefinicjeStref[DefinicjaStrefy.NSW];
+                    sPns = Module.DefinicjeStref.WgKodu["PNS"].FirstOrDefault();
 
                     Periods periods = OkresyNaliczania(okres);
                     var nadgodzin = ZestawienieNadgodzin.Zero;

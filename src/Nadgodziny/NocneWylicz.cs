@@ -122,7 +122,7 @@ namespace dorbenor.general.place.Nadgodziny
                     if (zestPracy != null)
                     {
                         czasNocne = d[nocne];
-                        d1 = zestPracy.Okres.To + 1;
+                        d1 = zestPracy.Okres.To;
                     }
                     else
                     {
@@ -192,7 +192,7 @@ namespace dorbenor.general.place.Nadgodziny
                     Time czasNocneLog = czasNocne == Time.Empty ? Time.Zero : czasNocne - czasNocneNadgodzin;
                     if (czasNocneLog > Time.Zero)
                     {
-                        Log(d1, czasNocneLog);
+                        Log(d.Data, czasNocneLog);
                     }
                 } // END if - filter
             } // END For - Pętla po dniach od data do data2 z uwzględnieniem przesuwającego się okna czasowego !!!!

@@ -99,7 +99,7 @@ namespace dorbenor.general.place.Nadgodziny
         /// </summary>
         public static ZestawienieNadgodzin operator +(ZestawienieNadgodzin a, ZestawienieNadgodzin b)
         {
-            return new ZestawienieNadgodzin(a.n50 + b.n50, a.n100 + b.n100, a.nSW + b.nSW, a.n100Doba + b.n100Doba, b.swSob);
+            return new ZestawienieNadgodzin(a.n50 + b.n50, a.n100 + b.n100, a.nSW + b.nSW, a.n100Doba + b.n100Doba, a.swSob || b.swSob);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace dorbenor.general.place.Nadgodziny
         /// </summary>
         public override string ToString()
         {
-            return string.Format("50%: {0}, 100%: {1} (dobowe: {3}, okresowe), SW: {2}", this.N50, this.N100, this.NSW, this.N100Doba);
+            return string.Format("50%: {0}, 100%: {1} (dobowe: {3}, okresowe: {4}), SW: {2}", this.N50, this.N100, this.NSW, this.N100Doba, this.N100Okres);
         }
         #endregion
     }

@@ -333,6 +333,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     s50 = Module.DefinicjeStref[DefinicjaStrefy.N50];
                     s100 = Module.DefinicjeStref[DefinicjaStrefy.N100];
                     sSW = Module.DefinicjeStref[DefinicjaStrefy.NSW];
+                    sPns = Module.DefinicjeStref.WgKodu["PNS"].FirstOrDefault();
 
                     Periods okresy = OkresyNaliczania(okres);
                     ZestawienieNadgodzin result = ZestawienieNadgodzin.Zero;

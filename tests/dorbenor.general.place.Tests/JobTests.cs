@@ -22,16 +22,20 @@ namespace dorbenor.general.place.Tests
         {
             var enova = Listopad((11, "NP", 8, 4));
             Rowne(enova.Nalicz(WynagrodzienieNadgodziny.WyliczWynagrodzenie100, enova.Nadgodziny100), 50, 4, 1m);
+            // the hour in a PNS zone is taken off that day's overtime
+            enova.Praca(15, ("NP", 8, 4), ("PNS", 12, 1));
+            Rowne(enova.Nalicz(WynagrodzienieNadgodziny.WyliczWynagrodzenie100, enova.Nadgodziny100), 50, 7, 1m);
         }
 
         [Fact]
         public void NadgodzinyWgOkresuZeStawkaListyPlac()
         {
-            var enova = Listopad((3, "PRA", 8, 10), (7, "NP_", 8, 4));
+            var enova = Listopad((3, "PRA", 8, 10), (7, "NP_", 8, 4), (7, "PNS", 12, 1));
             WgOkresu(enova);
-            // October 2026: 22 working days, 176 h: 8000 / 176
-            Rowne(enova.Nalicz(WynagrodzienieNadgodziny.WyliczWynagrodzenie50, enova.Nadgodziny50, Pazdziernik), 45.45, 2, 0.5m);
-            Rowne(enova.Nalicz(WynagrodzienieNadgodziny.WyliczWynagrodzenie100, enova.Nadgodziny100, Pazdziernik), 45.45, 4, 1m);
+            enova.DodatekDoPodstawy(enova.Nadgodziny50);
+            // October 2026: 22 working days, 176 h: 8000 / 176, with the allowance (8000 + 800) / 176
+            Rowne(enova.Nalicz(WynagrodzienieNadgodziny.WyliczWynagrodzenie50, enova.Nadgodziny50, Pazdziernik), 50, 2, 0.5m);
+            Rowne(enova.Nalicz(WynagrodzienieNadgodziny.WyliczWynagrodzenie100, enova.Nadgodziny100, Pazdziernik), 45.45, 3, 1m);
         }
 
         [Fact]
@@ -54,9 +58,12 @@ namespace dorbenor.general.place.Tests
         public void PracaWNocyWgDatyIWgOkresu()
         {
             var enova = Listopad((5, "PRA", 14, 10));
-            Rowne(enova.Nalicz(WynagrodzenieNocne.WyliczWynagrodzenieNocne, enova.Nadgodziny50), 50, 2, 0m);
+            // a monthly summary of Nov 3 and 4 with 1 h at night, then the night hours of the next day
+            enova.Pracownik.ZestawieniaPracy.Add(new Soneta.Kalend.ZestawieniePracy
+                { Okres = new FromTo(new Date(2026, 11, 3), new Date(2026, 11, 4)), Strefy = { new Soneta.Kalend.Dzien.Strefa(enova.Strefa("Nocne"), H(22), H(1)) } });
+            Rowne(enova.Nalicz(WynagrodzenieNocne.WyliczWynagrodzenieNocne, enova.Nadgodziny50), 50, 3, 0m);
             WgOkresu(enova);
-            Rowne(enova.Nalicz(WynagrodzenieNocne.WyliczWynagrodzenieNocne, enova.Nadgodziny50, Pazdziernik), 45.45, 2, 0m);
+            Rowne(enova.Nalicz(WynagrodzenieNocne.WyliczWynagrodzenieNocne, enova.Nadgodziny50, Pazdziernik), 45.45, 3, 0m);
         }
 
         [Fact]
@@ -101,14 +108,14 @@ namespace dorbenor.general.place.Tests
             var enova = Listopad((3, "PRA", 8, 10), (11, "NP", 20, 4));
             var dobowe = Dobowe.NadgodzinyWylicz.NadgodzinyDobaOkres(enova.Miesiac, enova.Pracownik);
             Assert.Equal((H(2), H(4), H(6)), (dobowe.N50, dobowe.N100, dobowe.Razem));
-            Assert.Equal("50%: 2:00, 100%: 4:00 (dobowe: 4:00, okresowe), SW: 0:00", dobowe.ToString());
+            Assert.Equal("50%: 2:00, 100%: 4:00 (dobowe: 4:00, okresowe: 0:00), SW: 0:00", dobowe.ToString());
             // the period calculator takes free-day work from NP_ zones and leaves out NP zones
             var okresowe = Okresowe.NadgodzinyWylicz.NadgodzinyDobaOkres(enova.Miesiac, enova.Pracownik);
             Assert.Equal((H(2), Time.Zero), (okresowe.N50, okresowe.N100));
             Assert.Equal((H(2), H(2)), (Dobowe.NocneWylicz.Nocne(enova.Miesiac, enova.Pracownik), Okresowe.NocneWylicz.NocneNadgodziny(enova.Miesiac, enova.Pracownik)));
             var log = new Soneta.Business.Log();
             new Dobowe.KalkulatorNadgodzin(enova.Pracownik, log).Nadgodziny(enova.Miesiac);
-            Assert.Contains("  Razem nadgodziny: 50%: 2:00, 100%: 4:00 (dobowe: 4:00, okresowe), SW: 0:00", log.Lines);
+            Assert.Contains("  Razem nadgodziny: 50%: 2:00, 100%: 4:00 (dobowe: 4:00, okresowe: 0:00), SW: 0:00", log.Lines);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace dorbenor.general.place
             {
                 var normaPracownika = Soneta.Kalend.KalkulatorKodeksowy.NormaWym(pracownik.Etat.Wymiar,
                  pracownik.Etat.Kalendarz.NormaDobowa,
-                 element.Okres.ToYearMonth());
+                 okres.ToYearMonth());
 
                 if (normaPracownika.Czas == Time.Zero)
                 {
@@ -103,14 +103,14 @@ namespace dorbenor.general.place
             }
             else
             {
-                var normaPracownika = Soneta.Kalend.KalkulatorKodeksowy.Norma(element.Okres.ToYearMonth());
+                var normaPracownika = Soneta.Kalend.KalkulatorKodeksowy.Norma(okres.ToYearMonth());
 
                 if (normaPracownika.Czas == Time.Zero)
                 {
                     return DoubleCy.Zero;
                 }
 
-                return new DoubleCy(val / (normaPracownika.Czas.TotalHours * (double)element.Pracownik[element.Okres.To].Etat.Wymiar));
+                return new DoubleCy(val / (normaPracownika.Czas.TotalHours * (double)element.Pracownik[okres.To].Etat.Wymiar));
             }
         }
     }

@@ -75,7 +75,7 @@ namespace dorbenor.general.place
             DefinicjaStrefy topp = null;
             try
             {
-                topp = kadry.Kalend.DefinicjeStref.WgKodu["ZWP"].FirstOrDefault();
+                topp = kadry.Kalend.DefinicjeStref.WgKodu["ZWP"].First();
             }
             catch
             {

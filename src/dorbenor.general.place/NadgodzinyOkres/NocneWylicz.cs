@@ -119,7 +119,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     if (dzien.Tag is ZestawieniePracy z)
                     {
                         noc = dzien[nocne];
-                        d = z.Okres.To + 1;
+                        d = z.Okres.To;
                         
                     }
                     else
@@ -200,7 +200,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     if (wynik > Time.Zero)
                     {
                         
-                        Log(d, wynik);
+                        Log(dzien.Data, wynik);
                     }
                 }
             }

@@ -38,7 +38,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
         public static ZestawienieNadgodzin operator +(ZestawienieNadgodzin a, ZestawienieNadgodzin b)
         {
             return new ZestawienieNadgodzin(a.n50 + b.n50, a.n100 + b.n100, a.nSW + b.nSW, a.n100Doba + b.n100Doba,
-                b.swSob);
+                a.swSob || b.swSob);
         }
 
         public static ZestawienieNadgodzin operator -(ZestawienieNadgodzin a, ZestawienieNadgodzin b)
@@ -49,7 +49,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
 
         public override string ToString()
         {
-            return string.Format("50%: {0}, 100%: {1} (dobowe: {3}, okresowe), SW: {2}", N50, N100, NSW, N100Doba);
+            return string.Format("50%: {0}, 100%: {1} (dobowe: {3}, okresowe: {4}), SW: {2}", N50, N100, NSW, N100Doba, N100Okres);
         }
     }
 }
