@@ -141,7 +141,6 @@ namespace dorbenor.general.place.NadgodzinyOkres
 
             var dobowe = NadgodzinyDobowe(ph, kalendarz, okres, b2003);
 
-            //phase 0
             if (TrybRozliczania == TrybRozliczaniaNadgodzin.TylkoDobowe)
             {
                 if (!kalendarz.Nadgodziny.SwiateczneMiesiecznie)
@@ -151,7 +150,6 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 return dobowe;
             }
 
-            //phase 1
             Time n = Norma(ph, kalendarz, okres);
 
             Time podstawa = Podstawa(ph, kalendarz, okres, dobowe, out Time bezdopłaty);
@@ -169,7 +167,6 @@ namespace dorbenor.general.place.NadgodzinyOkres
             podstawa += doplaty;
             ZestawienieNadgodzin nadgodzin = dobowe;
             
-            //phase 2
             if (n != Time.Empty)
             {
                 Time doRozliczenia = (podstawa > n) ? podstawa - n : Time.Zero;
@@ -178,7 +175,6 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 var toRozliczenia = doRozliczenia - DoRozliczenia(okres, doRozliczenia) - DoWDniaWolena(okres, doRozliczenia);
                 nadgodzin = Rozliczanie(kalendarz, nadgodzin, toRozliczenia, b2003);
             }
-            //phase 3
             if (TrybRozliczania == TrybRozliczaniaNadgodzin.TylkoOkresowe)
             {
                 if (!kalendarz.Nadgodziny.SwiateczneMiesiecznie)
