@@ -70,27 +70,27 @@ namespace dorbenor.general.place
             var kadry = KadryModule.GetInstance(ses);
 
 
-            DefinicjaStrefy ndo = kadry.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
-            DefinicjaStrefy wodf = kadry.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
-            DefinicjaStrefy topp = null;
+            DefinicjaStrefy nod = kadry.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
+            DefinicjaStrefy pndw = kadry.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
+            DefinicjaStrefy zwp = null;
             try
             {
-                topp = kadry.Kalend.DefinicjeStref.WgKodu["ZWP"].First();
+                zwp = kadry.Kalend.DefinicjeStref.WgKodu["ZWP"].First();
             }
             catch
             {
-                if (topp == null)
-                    topp = kadry.Kalend.DefinicjeStref[new System.Guid("d5ad8389-a2aa-4085-842e-0e0a473baa4f")];
+                if (zwp == null)
+                    zwp = kadry.Kalend.DefinicjeStref[new System.Guid("d5ad8389-a2aa-4085-842e-0e0a473baa4f")];
             }
 
 
-            if (topp != null)
+            if (zwp != null)
             {
-                return dzien.Strefy.Where(strefa => strefa.Definicja == ndo || strefa.Definicja == wodf || strefa.Definicja == topp).Aggregate(Time.Zero, (current, strefa) => current + strefa.Czas);
+                return dzien.Strefy.Where(strefa => strefa.Definicja == nod || strefa.Definicja == pndw || strefa.Definicja == zwp).Aggregate(Time.Zero, (current, strefa) => current + strefa.Czas);
             }
             else
             {
-                return dzien.Strefy.Where(strefa => strefa.Definicja == ndo || strefa.Definicja == wodf).Aggregate(Time.Zero, (current, strefa) => current + strefa.Czas);
+                return dzien.Strefy.Where(strefa => strefa.Definicja == nod || strefa.Definicja == pndw).Aggregate(Time.Zero, (current, strefa) => current + strefa.Czas);
             }
 
         }

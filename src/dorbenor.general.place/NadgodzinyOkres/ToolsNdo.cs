@@ -11,36 +11,36 @@ namespace dorbenor.general.place.NadgodzinyOkres
         {
             var kadryModule = Soneta.Kadry.KadryModule.GetInstance(ses);
 
-            var ndSob = kadryModule.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
-            var ndNp = kadryModule.Kalend.DefinicjeStref.WgKodu["NP"].FirstOrDefault();
-            var ndPn = kadryModule.Kalend.DefinicjeStref.WgKodu["PNt"].FirstOrDefault();
+            var nod = kadryModule.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
+            var np = kadryModule.Kalend.DefinicjeStref.WgKodu["NP"].FirstOrDefault();
+            var pn = kadryModule.Kalend.DefinicjeStref.WgKodu["PNt"].FirstOrDefault();
 
-            Time czyDoba = Time.Zero;
-            Time czyNrod = Time.Zero;
+            Time czasNdo = Time.Zero;
+            Time czasNPcalosc = Time.Zero;
 
 
             if ((dzien.Definicja.Typ == TypDnia.Wolny) || (dzien.Definicja.Typ == TypDnia.Święto))
             {
                 foreach (Dzien.Strefa strefa in dzien)
                 {
-                    if (strefa.Definicja == ndSob)
+                    if (strefa.Definicja == nod)
                     {
-                        czyDoba = czyDoba + strefa.Czas;
+                        czasNdo = czasNdo + strefa.Czas;
                     }
-                    if (strefa.Definicja == ndNp)
+                    if (strefa.Definicja == np)
                     {
-                        czyNrod = czyNrod + strefa.Czas;
+                        czasNPcalosc = czasNPcalosc + strefa.Czas;
                     }
-                    if (strefa.Definicja == ndPn)
+                    if (strefa.Definicja == pn)
                     {
-                        czyNrod = czyNrod + strefa.Czas;
+                        czasNPcalosc = czasNPcalosc + strefa.Czas;
                     }
                 }
             }
 
-            if ((czyNrod > Time.Zero) && (czyDoba > Time.Zero))
+            if ((czasNPcalosc > Time.Zero) && (czasNdo > Time.Zero))
             {
-                return czyDoba;
+                return czasNdo;
             }
 
             return Time.Zero;
