@@ -672,9 +672,9 @@ namespace dorbenor.general.place.Nadgodziny
             }
         }
 
-        private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date, ZestawienieNadgodzin nadgodzin2, bool flag)
+        private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date, ZestawienieNadgodzin nadgodzin2, bool nocne100)
         {
-            if (!(nadgodzin2.n50 > Time.Zero & flag))
+            if (!(nadgodzin2.n50 > Time.Zero & nocne100))
             {
                 return nadgodzin2;
             }

@@ -341,8 +341,8 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             PracHistoria ph = Pracownik[o.To];
                             Kalendarz kal = ph.Etat.Kalendarz;
                             Log.WriteLine("Kalendarz: {0}", kal);
-                            bool nocne100 = KalendModule.GetInstance(kalendarz).Config.Nadgodziny.Dobowe100;
-                            bool b2003 = o.To >= new Date(2003, 01, 01) && !nocne100;
+                            bool dobowe100 = KalendModule.GetInstance(kalendarz).Config.Nadgodziny.Dobowe100;
+                            bool b2003 = o.To >= new Date(2003, 01, 01) && !dobowe100;
                             ZestawienieNadgodzin nadgodziny = kal.Nadgodziny.Rozliczaj ?
                                 LiczNadgodziny(ph, kal, o, b2003) :
                                 CzytajNadgodziny(o);
@@ -530,21 +530,21 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                             else if (remaining > Time.Zero)
                                             {
                                                 dzienneNadgodziny.n50 += remaining;
-                                                var unpaid = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
-                                                dzienneNadgodziny.n50 -= unpaid;
-                                                Log50(date, unpaid, "-");
-                                                dzienneNadgodziny.n100 += unpaid;
+                                                var nocneN50 = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
+                                                dzienneNadgodziny.n50 -= nocneN50;
+                                                Log50(date, nocneN50, "-");
+                                                dzienneNadgodziny.n100 += nocneN50;
 
                                                 if (czas - remaining > Time.Zero)
                                                 {
                                                     dzienneNadgodziny.n100 += czas - remaining;
-                                                    Log100(date, (unpaid + czas - remaining), "");
+                                                    Log100(date, (nocneN50 + czas - remaining), "");
                                                 }
                                                 else
                                                 {
-                                                    if (unpaid > Time.Zero)
+                                                    if (nocneN50 > Time.Zero)
                                                     {
-                                                        Log100(date, unpaid, "");
+                                                        Log100(date, nocneN50, "");
                                                     }
                                                 }
                                             }
@@ -585,11 +585,11 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                         Log50(date, czas, "");
                                         if (dzienneNadgodziny.n50 > Time.Zero & nocne100)
                                         {
-                                            Time unpaid = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
-                                            dzienneNadgodziny.n50 -= unpaid;
-                                            Log50(date, unpaid, "-");
-                                            dzienneNadgodziny.n100 += unpaid;
-                                            Log100(date, unpaid, "");
+                                            Time nocneN50 = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
+                                            dzienneNadgodziny.n50 -= nocneN50;
+                                            Log50(date, nocneN50, "-");
+                                            dzienneNadgodziny.n100 += nocneN50;
+                                            Log100(date, nocneN50, "");
                                         }
                                     }
                                     else if (dzień.Definicja.Typ == TypDnia.Święto)
@@ -598,11 +598,11 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                         Log100(date, czas, "");
                                         if (dzienneNadgodziny.n50 > Time.Zero & nocne100)
                                         {
-                                            Time unpaid = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
-                                            dzienneNadgodziny.n50 -= unpaid;
-                                            Log50(date, unpaid, "-");
-                                            dzienneNadgodziny.n100 += unpaid;
-                                            Log100(date, unpaid, "");
+                                            Time nocneN50 = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
+                                            dzienneNadgodziny.n50 -= nocneN50;
+                                            Log50(date, nocneN50, "-");
+                                            dzienneNadgodziny.n100 += nocneN50;
+                                            Log100(date, nocneN50, "");
                                         }
                                     }
                                     else if (dzień.Definicja.Typ == TypDnia.Pracy)
@@ -626,11 +626,11 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                         }
                                         if (dzienneNadgodziny.n50 > Time.Zero & nocne100)
                                         {
-                                            Time unpaid = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
-                                            dzienneNadgodziny.n50 -= unpaid;
-                                            Log50(date, unpaid, "-");
-                                            dzienneNadgodziny.n100 += unpaid;
-                                            Log100(date, unpaid, "");
+                                            Time nocneN50 = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
+                                            dzienneNadgodziny.n50 -= nocneN50;
+                                            Log50(date, nocneN50, "-");
+                                            dzienneNadgodziny.n100 += nocneN50;
+                                            Log100(date, nocneN50, "");
                                         }
                                     }
                                 }
@@ -654,11 +654,11 @@ namespace dorbenor.general.place.NadgodzinyOkres
                                     }
                                     if (dzienneNadgodziny.n50 > Time.Zero & nocne100)
                                     {
-                                        Time unpaid = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
-                                        dzienneNadgodziny.n50 -= unpaid;
-                                        Log50(date, unpaid, "-");
-                                        dzienneNadgodziny.n100 += unpaid;
-                                        Log100(date, unpaid, "");
+                                        Time nocneN50 = NocneNadgodziny(date, dzienneNadgodziny.n50, ph.Pracownik);
+                                        dzienneNadgodziny.n50 -= nocneN50;
+                                        Log50(date, nocneN50, "-");
+                                        dzienneNadgodziny.n100 += nocneN50;
+                                        Log100(date, nocneN50, "");
                                     }
                                 }
                             }
@@ -681,9 +681,9 @@ namespace dorbenor.general.place.NadgodzinyOkres
             }
         }
 
-        private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date, ZestawienieNadgodzin nadgodzin2, bool flag)
+        private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date, ZestawienieNadgodzin nadgodzin2, bool nocne100)
         {
-            if (!(nadgodzin2.n50 > Time.Zero & flag))
+            if (!(nadgodzin2.n50 > Time.Zero & nocne100))
             {
                 return nadgodzin2;
             }
