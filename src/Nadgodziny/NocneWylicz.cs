@@ -15,8 +15,8 @@ namespace dorbenor.general.place.Nadgodziny
         #region Metody prywatne
         private static FromTimes NocOkres(PracHistoria ph)
         {
-            var Od = ((KadryModule.PracHistoriaRow)ph).Etat.Kalendarz.Nocne.Od;
-            var Do = ((KadryModule.PracHistoriaRow)ph).Etat.Kalendarz.Nocne.Do;
+            var Od = ph.Etat.Kalendarz.Nocne.Od;
+            var Do = ph.Etat.Kalendarz.Nocne.Do;
 
             if (Od == Do) return FromTimes.Empty;
 
@@ -34,8 +34,8 @@ namespace dorbenor.general.place.Nadgodziny
         }
         private static FromTimes NocOkresNadgodziny(PracHistoria ph)
         {
-            var Od = ((KadryModule.PracHistoriaRow)ph).Etat.Kalendarz.Nocne.Od;
-            var Do = ((KadryModule.PracHistoriaRow)ph).Etat.Kalendarz.Nocne.Do;
+            var Od = ph.Etat.Kalendarz.Nocne.Od;
+            var Do = ph.Etat.Kalendarz.Nocne.Do;
 
             if (Od == Do) return FromTimes.Empty;
 
@@ -54,9 +54,9 @@ namespace dorbenor.general.place.Nadgodziny
 
         private static void InitNocne(PracHistoria ph, out DefinicjaStrefy nocne, out Time nocLimit, out FromTimes nocOkres, out bool fullLog, KalkulatorPracy kal)
         {
-            KalendModule km = KalendModule.GetInstance(((KadryModule.PracHistoriaRow)ph).Pracownik);
+            KalendModule km = KalendModule.GetInstance(ph.Pracownik);
             nocne = km.DefinicjeStref[DefinicjaStrefy.Nocne];
-            nocLimit = ((KadryModule.PracHistoriaRow)ph).Etat.Kalendarz.Nocne.Limit;
+            nocLimit = ph.Etat.Kalendarz.Nocne.Limit;
             fullLog = km.Config.Nocne.Log;
 
             nocOkres = NocOkres(ph);
@@ -65,7 +65,7 @@ namespace dorbenor.general.place.Nadgodziny
 
         private static void InitNocneNadgodziny(PracHistoria ph, out Time nocLimit, out FromTimes nocOkres)
         {
-            nocLimit = ((KadryModule.PracHistoriaRow)ph).Etat.Kalendarz.Nocne.Limit;
+            nocLimit = ph.Etat.Kalendarz.Nocne.Limit;
             nocOkres = NocOkresNadgodziny(ph);
             if (nocOkres == FromTimes.Empty) nocLimit = Time.Zero;
         }
@@ -140,15 +140,14 @@ namespace dorbenor.general.place.Nadgodziny
                             FromTimes fts = FromTimes.Empty;
                             FromTimes ftsn = FromTimes.Empty;
 
-                            foreach (IStrefaExt or in d)
+                            foreach (Dzien.Strefa stref in d)
                             {
-                                Dzien.Strefa stref = (Dzien.Strefa)or;
                                 // Bierzemy pod uwagę tylko strefy wchodzące do dziennika
                                 if (stref.Definicja.Wchodzi
                                     && (stref.Definicja != dziennik)
                                     && (stref.Definicja != strefyLb))
                                 {
-                                    fts = fts.Add((FromTime)stref);
+                                    fts = fts.Add(stref);
                                 }
                             } // END Foreach -> Sumowanie stref dzienika
                               // Kwestia strefy INWENTARYZACJA OWALANIA i NOCNE GODZINY

@@ -115,7 +115,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 if (!Filter(dzien, condition)) continue;
                 {
                     Time noc;
-                    Time bylWPracy = Time.Zero;
+                    Time czasNocneNadgodzin = Time.Zero;
                     if (dzien.Tag is ZestawieniePracy z)
                     {
                         noc = dzien[nocne];
@@ -137,13 +137,12 @@ namespace dorbenor.general.place.NadgodzinyOkres
                         {
                             var strefy = FromTimes.Empty;
                             var strefyPowPrac = FromTimes.Empty;
-                            foreach (var o in dzien)
+                            foreach (Dzien.Strefa strefa in dzien)
                             {
-                                var strefy1 = (Dzien.Strefa) o;
-                                if (strefy1.Definicja.Wchodzi && strefy1.Definicja != defD &&
-                                    strefy1.Definicja != strefyLb)
+                                if (strefa.Definicja.Wchodzi && strefa.Definicja != defD &&
+                                    strefa.Definicja != strefyLb)
                                 {
-                                    strefy = strefy.Add(strefy1);
+                                    strefy = strefy.Add(strefa);
                                 }
                             }
 
@@ -151,51 +150,51 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             var dzienpracy = prac.DniPracy[d];
                             if (dzienpracy != null)
                             {
-                                foreach (StrefaPracy items in dzienpracy.Strefy)
+                                foreach (StrefaPracy sp in dzienpracy.Strefy)
                                 {
-                                    if (items.Definicja == defONG)
+                                    if (sp.Definicja == defONG)
                                     {
-                                        strefyPowPrac = strefyPowPrac.Add(new FromTime(items.Features.GetTime("OdGodziny"),
-                                            items.Czas));
+                                        strefyPowPrac = strefyPowPrac.Add(new FromTime(sp.Features.GetTime("OdGodziny"),
+                                            sp.Czas));
                                     }
 
-                                    if (items.Definicja == defOWP)
+                                    if (sp.Definicja == defOWP)
                                     {
-                                        strefy = strefy.Add(new FromTime(items.Features.GetTime("OdGodziny"),
-                                            items.Czas));
+                                        strefy = strefy.Add(new FromTime(sp.Features.GetTime("OdGodziny"),
+                                            sp.Czas));
                                     }
 
-                                    if (items.Definicja == defPNDW)
+                                    if (sp.Definicja == defPNDW)
                                     {
-                                        strefy = strefy.Add(new FromTime(items.OdGodziny, items.Czas));
+                                        strefy = strefy.Add(new FromTime(sp.OdGodziny, sp.Czas));
                                     }
                                 }
                             
 
-                                var defLb = dzienpracy.Strefy.FirstOrDefault(x => x.Definicja == strefyLb);
+                                var lb = dzienpracy.Strefy.FirstOrDefault(x => x.Definicja == strefyLb);
 
-                                if (dzienpracy.Czas == strefyPowPrac.Time && defLb != null &&
+                                if (dzienpracy.Czas == strefyPowPrac.Time && lb != null &&
                                     strefyPowPrac.To != strefy.To)
                                 {
-                                    strefyPowPrac = strefyPowPrac.Add(new FromTime(strefyPowPrac.To, defLb.Czas));
+                                    strefyPowPrac = strefyPowPrac.Add(new FromTime(strefyPowPrac.To, lb.Czas));
                                 }
                             }
 
                             noc = strefy.Intersection(nocOkres).Time;
 
-                            bylWPracy = strefyPowPrac.Intersection(nocOkres).Time;
+                            czasNocneNadgodzin = strefyPowPrac.Intersection(nocOkres).Time;
 
 
                             noc = noc <= nocLimit ? noc : nocLimit;
-                            bylWPracy = bylWPracy <= nocLimit ? bylWPracy : nocLimit;
+                            czasNocneNadgodzin = czasNocneNadgodzin <= nocLimit ? czasNocneNadgodzin : nocLimit;
                         }
                     }
 
                     result += noc;
                     result -=
-                        bylWPracy;
+                        czasNocneNadgodzin;
 
-                    var wynik = noc == Time.Empty ? Time.Zero : noc - bylWPracy;
+                    var wynik = noc == Time.Empty ? Time.Zero : noc - czasNocneNadgodzin;
 
                     if (wynik > Time.Zero)
                     {
@@ -264,8 +263,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
 
         public static void Log(Date data, Time czasNocne)
         {
-            string dane = $"Dzień - {data}, Czas Nocne: {czasNocne}";
-            Trace.WriteLine(dane,"Naliczenie nocne");
+            Trace.WriteLine($"Dzień - {data}, Czas Nocne: {czasNocne}", "Naliczenie nocne");
         }
    }
 }
