@@ -20,7 +20,7 @@ namespace dorbenor.general.place.Nadgodziny
         /// <param name="prac">Pracownik.</param>
         private static void OkresRozliczeniowyNadgodzinOkresowych(ref FromTo dobowe, out FromTo okresowe, Pracownik prac)
         {
-            var etat = ((KadryModule.PracHistoriaRow)prac[dobowe.To]).Etat;
+            var etat = prac[dobowe.To].Etat;
             FromTo okresZatrudnienia = etat.OkresZatrudnienia;
             var kalendarz = etat.Kalendarz;
 

@@ -21,7 +21,7 @@ namespace dorbenor.general.place
                     var rokL = new FromTo(element.Okres.From.FirstDayYear(), element.Okres.From.LastDayYear());
                     foreach (var okres in rokL.ToPeriods().BreakByMonth())
                     {
-                        var wynik = NadgodzinyOkres.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik, (FromTo)okres);
+                        var wynik = NadgodzinyOkres.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik, okres);
                         skladnik.Czas += wynik.N50;
                     }
                     break;
@@ -54,7 +54,7 @@ namespace dorbenor.general.place
                     var rokL = new FromTo(element.Okres.From.FirstDayYear(), element.Okres.From.LastDayYear());
                     foreach (var okres in rokL.ToPeriods().BreakByMonth())
                     {
-                        var wynik = NadgodzinyOkres.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik, (FromTo)okres);
+                        var wynik = NadgodzinyOkres.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik, okres);
                         skladnik.Czas += wynik.N100;
                     }
                     break;

@@ -40,7 +40,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 throw new System.ArgumentOutOfRangeException("miesiące");
             }
 
-            miesiące = 1; // Dodane, bo w Sonecie jest przewidziana mo¿liwoœæ definiowania okresów wieloœiêcznych
+            miesiące = 1; // Dodane, bo w Sonecie jest przewidziana możliwość definiowania okresów wielomiesięcznych
             
             var pocz = początek == Date.Empty ? new YearMonth(1900, 1) : new YearMonth(początek);
 
