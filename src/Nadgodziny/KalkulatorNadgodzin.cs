@@ -731,84 +731,84 @@ namespace dorbenor.general.place.Nadgodziny
                 return NormaTygodniowa2004(ph, okres);
             }
 
-            Time norma = ph.Etat.NormaDobowaTygodniowa;
-            Time time = ph.Etat.NormaTygodniowa;
-            Log.WriteLine("Norma dobowa: {0}", norma);
-            Log.WriteLine("Norma tygodniowa: {0}", time);
+            Time normaDzienna = ph.Etat.NormaDobowaTygodniowa;
+            Time normaTygodniowa = ph.Etat.NormaTygodniowa;
+            Log.WriteLine("Norma dobowa: {0}", normaDzienna);
+            Log.WriteLine("Norma tygodniowa: {0}", normaTygodniowa);
             var przesuniecieTygodnia = Module.Config.Nadgodziny.PrzesunięcieTygodnia;
             Log.WriteLine("Przesunięcie tygodnia: {0}", przesuniecieTygodnia);
             Date date = przesuniecieTygodnia ? okres.From.FirstWeekDay : okres.From;
-            var time2 = Time.Zero;
+            var norma = Time.Zero;
 
             while (date <= okres.To)
             {
                 var fromTo = new FromTo(date, date + 6);
                 var intersection = fromTo.Intersection(okres);
-                Time time3;
+                Time brzegowy;
 
                 if (intersection.Days != 7)
                 {
-                    var n = 0.0;
+                    var dni = 0.0;
 
                     foreach (Date item in intersection)
                     {
                         if (Plan[item].Definicja.Typ == TypDnia.Pracy)
                         {
-                            n += 1.0;
+                            dni += 1.0;
                         }
                     }
 
-                    time3 = norma * n;
-                    Log.WriteLine("{0}, brzegowy, dni pracy: {1}, norma: {2}", intersection, n, time3);
+                    brzegowy = normaDzienna * dni;
+                    Log.WriteLine("{0}, brzegowy, dni pracy: {1}, norma: {2}", intersection, dni, brzegowy);
                 }
                 else
                 {
-                    var num = 0.0;
+                    var święta = 0.0;
 
                     foreach (Date item2 in intersection)
                     {
                         if (Plan[item2].Definicja.Typ == TypDnia.Święto)
                         {
-                            num += 1.0;
+                            święta += 1.0;
                         }
                     }
 
-                    if (num <= 1.0)
+                    if (święta <= 1.0)
                     {
-                        time3 = time;
-                        Log.WriteLine("{0}, pełny, norma: {1}", intersection, time3);
+                        brzegowy = normaTygodniowa;
+                        Log.WriteLine("{0}, pełny, norma: {1}", intersection, brzegowy);
                     }
                     else
                     {
-                        time3 = norma * (num - 1.0);
-                        time3 = time3 >= time ? Time.Zero : time - time3;
-                        Log.WriteLine("{0}, niepełny, święta: {1}, norma: {2}", intersection, num, time3);
+                        brzegowy = normaDzienna * (święta - 1.0);
+                        brzegowy = brzegowy >= normaTygodniowa ? Time.Zero : normaTygodniowa - brzegowy;
+                        Log.WriteLine("{0}, niepełny, święta: {1}, norma: {2}", intersection, święta, brzegowy);
                     }
                 }
 
-                time2 += time3;
+                norma += brzegowy;
                 date += 7;
             }
 
-            Log.WriteLine("Norma średniotygodniowa: {0}", time2);
-            return time2;
+            Log.WriteLine("Norma średniotygodniowa: {0}", norma);
+            return norma;
         }
 
         private Time NormaTygodniowa2004(PracHistoria ph, FromTo okres)
         {
             var plan = new KalkulatorKalendarza(KalendModule.GetInstance(Pracownik).Kalendarze.Standard);
             plan.LoadOkres(okres);
-            Time norma = ph.Etat.NormaDobowaTygodniowa;
-            Time time = ph.Etat.NormaTygodniowa;
-            Log.WriteLine("Norma dobowa: {0}", norma);
-            Log.WriteLine("Norma tygodniowa: {0}", time);
-            var num = Time.Zero;
+            Time normaDzienna = ph.Etat.NormaDobowaTygodniowa;
+            Time normaTygodniowa = ph.Etat.NormaTygodniowa;
+            Log.WriteLine("Norma dobowa: {0}", normaDzienna);
+            Log.WriteLine("Norma tygodniowa: {0}", normaTygodniowa);
+            var normaTyg = Time.Zero;
             Log.WriteLine("Wyliczenie normy bez świąt");
 
             using (Log.IncrementIndent())
             {
-                var num2 = 0;
-                var num3 = 0;
+                var pełneTygodnie = 0;
+                var dniBrzegowe = 0;
 
                 for (var date = okres.From; date <= okres.To; date += 7)
                 {
@@ -817,8 +817,8 @@ namespace dorbenor.general.place.Nadgodziny
 
                     if (intersection.Days == 7)
                     {
-                        num2++;
-                        num += time;
+                        pełneTygodnie++;
+                        normaTyg += normaTygodniowa;
                         Log.WriteLine("{0}, pełny", intersection);
                         continue;
                     }
@@ -832,24 +832,22 @@ namespace dorbenor.general.place.Nadgodziny
                                 continue;
                         }
 
-                        num3++;
-                        num += norma;
+                        dniBrzegowe++;
+                        normaTyg += normaDzienna;
                     }
 
-                    Log.WriteLine("{0}, brzegowy dni: {1}", intersection, num3);
+                    Log.WriteLine("{0}, brzegowy dni: {1}", intersection, dniBrzegowe);
                 }
-                Log.WriteLine("Norma: {0} * {1} + {2} * {3} = {4}", num2, time, num3, norma, num);
+                Log.WriteLine("Norma: {0} * {1} + {2} * {3} = {4}", pełneTygodnie, normaTygodniowa, dniBrzegowe, normaDzienna, normaTyg);
             }
 
-            Date to;
-
-            if ((to = okres.To).Year >= 2011)
+            if (okres.To.Year >= 2011)
             {
                 Log.WriteLine("Wyliczenie odchyłki z tytułu dodatkowych świąt (wersja 2011)");
 
                 using (Log.IncrementIndent())
                 {
-                    var num4 = 0.0;
+                    var świąteczne = 0.0;
 
                     foreach (Date item2 in okres)
                     {
@@ -861,52 +859,52 @@ namespace dorbenor.general.place.Nadgodziny
                             continue;
                         }
 
-                        num4 += 1.0;
+                        świąteczne += 1.0;
                     }
 
-                    var time2 = norma * num4;
-                    num -= time2;
-                    Log.WriteLine("Norma: {0} - {1} * {2} = {3}", time2 + num, num4, norma, num);
+                    var odchyłka = normaDzienna * świąteczne;
+                    normaTyg -= odchyłka;
+                    Log.WriteLine("Norma: {0} - {1} * {2} = {3}", odchyłka + normaTyg, świąteczne, normaDzienna, normaTyg);
                 }
 
-                return num;
+                return normaTyg;
             }
 
             Log.WriteLine("Wyliczenie odchyłki z tytułu dodatkowych świąt");
             using (Log.IncrementIndent())
             {
-                var num5 = 0.0;
-                var time3 = Time.Zero;
+                var sumaŚwiąt = 0.0;
+                var odchyłka = Time.Zero;
 
                 for (var date2 = okres.From.FirstWeekDay; date2 <= okres.To; date2 += 7)
                 {
                     var fromTo = new FromTo(date2, date2 + 6);
                     var intersection2 = fromTo.Intersection(okres);
-                    var num6 = 0;
+                    var święta = 0;
 
                     foreach (Date item3 in intersection2)
                     {
                         if (item3.DayOfWeek != DayOfWeek.Sunday && plan[item3].Definicja.Typ == TypDnia.Święto)
                         {
-                            num6++;
+                            święta++;
                         }
                     }
 
-                    int num7 = (intersection2.From < zniesienieLimtuŚwiąt) ? 1 : 999;
-                    double num8 = Math.Min(num7, num6);
+                    int limit = (intersection2.From < zniesienieLimtuŚwiąt) ? 1 : 999;
+                    double doOdchyłki = Math.Min(limit, święta);
                     Log.WriteLine("{0}, święta: {1}, do limitu: {2} (limit: {3})",
-                        intersection2, num6, num8, (num7 == 999) ? "brak" : num7.ToString());
-                    if (!(num8 <= 0.0))
+                        intersection2, święta, doOdchyłki, (limit == 999) ? "brak" : limit.ToString());
+                    if (doOdchyłki > 0.0)
                     {
-                        time3 += norma * num8;
-                        num5 += num8;
+                        odchyłka += normaDzienna * doOdchyłki;
+                        sumaŚwiąt += doOdchyłki;
                     }
                 }
 
-                num -= time3;
-                Log.WriteLine("Norma: {0} - {1} * {2} = {3}", time3 + num, num5, norma, num);
+                normaTyg -= odchyłka;
+                Log.WriteLine("Norma: {0} - {1} * {2} = {3}", odchyłka + normaTyg, sumaŚwiąt, normaDzienna, normaTyg);
             }
-            return num;
+            return normaTyg;
         }
 
         public static FromTo OkresRozliczaniaOkresowych(Pracownik pracownik, FromTo okres)

@@ -799,8 +799,8 @@ namespace dorbenor.general.place.NadgodzinyOkres
 
         private Time NormaTygodniowa2004(PracHistoria ph, FromTo okres)
         {
-            KalkulatorKalendarza kk = new KalkulatorKalendarza(KalendModule.GetInstance(Pracownik).Kalendarze.Standard);
-            kk.LoadOkres(okres);
+            KalkulatorKalendarza plan = new KalkulatorKalendarza(KalendModule.GetInstance(Pracownik).Kalendarze.Standard);
+            plan.LoadOkres(okres);
             Time normaDzienna = ph.Etat.NormaDobowaTygodniowa;
             Time normaTygodniowa = ph.Etat.NormaTygodniowa;
             Log.WriteLine("Norma dobowa: {0}", normaDzienna);
@@ -810,15 +810,15 @@ namespace dorbenor.general.place.NadgodzinyOkres
             Log.WriteLine("Wyliczenie normy bez świąt");
             using (Log.IncrementIndent())
             {
-                int tpe = 0;
-                int kdd = 0;
+                int pełneTygodnie = 0;
+                int dniBrzegowe = 0;
                 for (Date date = okres.From; date <= okres.To; date += 7)
                 {
                     FromTo tydzien = new FromTo(date, date + 6);
                     FromTo przedział = tydzien.Intersection(okres);
                     if (przedział.Days == 7)
                     {
-                        tpe += 1;
+                        pełneTygodnie += 1;
                         normaTyg += normaTygodniowa;
                         Log.WriteLine("{0}, pełny", przedział);
                         continue;
@@ -828,18 +828,18 @@ namespace dorbenor.general.place.NadgodzinyOkres
                         DayOfWeek dayOfWeek = date2.DayOfWeek;
                         if (dayOfWeek != DayOfWeek.Sunday && dayOfWeek != DayOfWeek.Saturday)
                         {
-                            kdd += 1;
+                            dniBrzegowe += 1;
                             normaTyg += normaDzienna;
                         }
                     }
-                    Log.WriteLine("{0}, brzegowy dni: {1}", przedział, kdd);
+                    Log.WriteLine("{0}, brzegowy dni: {1}", przedział, dniBrzegowe);
                 }
-                Log.WriteLine("Norma: {0} * {1} + {2} * {3} = {4}", tpe, normaTygodniowa, kdd, normaDzienna, normaTyg);
+                Log.WriteLine("Norma: {0} * {1} + {2} * {3} = {4}", pełneTygodnie, normaTygodniowa, dniBrzegowe, normaDzienna, normaTyg);
             }
             if (okres.To.Year >= 2011)
             {
                 double świąteczne;
-                Time time;
+                Time odchyłka;
                 Log.WriteLine("Wyliczenie odchyłki z tytułu dodatkowych świąt (wersja 2011)");
                 using (Log.IncrementIndent())
                 {
@@ -853,14 +853,14 @@ namespace dorbenor.general.place.NadgodzinyOkres
                             && d < new Date(2012, 11, 01))
                             continue;
 
-                        if (kk[d].Definicja.Typ == TypDnia.Święto)
+                        if (plan[d].Definicja.Typ == TypDnia.Święto)
                         {
                             świąteczne++;
                         }
                     }
-                    time = normaDzienna * świąteczne;
-                    normaTyg -= time;
-                    Log.WriteLine("Norma: {0} - {1} * {2} = {3}", time + normaTyg, świąteczne, normaDzienna, normaTyg);
+                    odchyłka = normaDzienna * świąteczne;
+                    normaTyg -= odchyłka;
+                    Log.WriteLine("Norma: {0} - {1} * {2} = {3}", odchyłka + normaTyg, świąteczne, normaDzienna, normaTyg);
                     return normaTyg;
                 }
             }
@@ -876,7 +876,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
                     int święta = 0;
                     foreach (Date date2 in przedziałBrzegowy)
                     {
-                        if (date2.DayOfWeek != DayOfWeek.Sunday && kk[date2].Definicja.Typ == TypDnia.Święto)
+                        if (date2.DayOfWeek != DayOfWeek.Sunday && plan[date2].Definicja.Typ == TypDnia.Święto)
                         {
                             święta += 1;
                         }
