@@ -141,8 +141,8 @@ namespace dorbenor.general.place.Nadgodziny
             FromTo okres, bool b2003)
         {
             Log.WriteLine("Wyliczanie nadgodzin: włączone");
-            Log.WriteLine("Okres: {0}", new object[] {okres});
-            Log.WriteLine("100% tylko w nocy i w święta: {0}", new object[] {b2003});
+            Log.WriteLine("Okres: {0}", okres);
+            Log.WriteLine("100% tylko w nocy i w święta: {0}", b2003);
             Log.WriteLine("Tryb rozliczania: " + TrybRozliczania);
             Log.WriteLine("Dobowe miesięcznie: " + kalendarz.Nadgodziny.DoboweMiesiecznie);
             Log.WriteLine("Świąteczne miesięcznie: " + kalendarz.Nadgodziny.SwiateczneMiesiecznie);
@@ -160,9 +160,9 @@ namespace dorbenor.general.place.Nadgodziny
 
             var n = Norma(ph, kalendarz, okres);
             int i;
-            var podst = Podstawa(ph, kalendarz, okres, nadgodzinyDobowe, out var bzdl);
+            var podst = Podstawa(ph, kalendarz, okres, nadgodzinyDobowe, out var bezdopłaty);
 
-            Time ZWP = Time.Zero;
+            Time doplaty = Time.Zero;
 
             foreach (var date in okres)
             {
@@ -174,10 +174,10 @@ namespace dorbenor.general.place.Nadgodziny
                 if (i <= 0)
                     continue;
 
-                ZWP = ZWP - (from x in dzien where x.Definicja.Kod == "NP_" select x).Aggregate(Time.Zero, (z, zwp) => z + zwp.Czas);
+                doplaty = doplaty - (from x in dzien where x.Definicja.Kod == "NP_" select x).Aggregate(Time.Zero, (z, zwp) => z + zwp.Czas);
             }
 
-            podst += ZWP;
+            podst += doplaty;
 
 
             var nadgodzinyDobowe2 = nadgodzinyDobowe;
@@ -189,7 +189,7 @@ namespace dorbenor.general.place.Nadgodziny
                 nadgodzinyDobowe2 = Bilansowanie(kalendarz, nadgodzinyDobowe2, ref doRozl);
 
                 // korekta o czas pracy bez dopłaty do nadgodzin
-                doRozl = doRozl > bzdl ? doRozl - bzdl : Time.Zero;
+                doRozl = doRozl > bezdopłaty ? doRozl - bezdopłaty : Time.Zero;
 
                 // kolejna korekta o dobowe rozliczone wg NP ze stref dziennych
                 // oraz dni wolne od pracy z przeniesień
@@ -316,13 +316,13 @@ namespace dorbenor.general.place.Nadgodziny
 
                     foreach (FromTo podOkres in periods)
                     {
-                        Log.WriteLine("Nadgodziny za podokres: {0} -------------------------", new object[] {podOkres});
+                        Log.WriteLine("Nadgodziny za podokres: {0} -------------------------", podOkres);
 
                         using (Log.IncrementIndent())
                         {
                             PracHistoria ph = Pracownik[podOkres.To];
                             Kalendarz kalendarz2 = ph.Etat.Kalendarz;
-                            Log.WriteLine("Kalendarz: {0}", new object[] {kalendarz2});
+                            Log.WriteLine("Kalendarz: {0}", kalendarz2);
                             bool dobowe100 = KalendModule.GetInstance(kalendarz).Config.Nadgodziny.Dobowe100;
                             bool b2003 = podOkres.To >= new Date(2003, 1, 1) && !dobowe100;
                             var nadgodzin2 = kalendarz2.Nadgodziny.Rozliczaj
@@ -353,8 +353,8 @@ namespace dorbenor.general.place.Nadgodziny
 
         private static Time NocneNadgodziny(Date date, Time n50, Pracownik prac)
         {
-            Time time = NocneWylicz.NocneNadgodziny(new FromTo(date, date), prac);
-            return !Time.ZeroOrEmpty(time) ? time <= n50 ? time : n50 : Time.Zero;
+            Time nocne = NocneWylicz.NocneNadgodziny(new FromTo(date, date), prac);
+            return !Time.ZeroOrEmpty(nocne) ? nocne <= n50 ? nocne : n50 : Time.Zero;
         }
 
         private ZestawienieNadgodzin NadgodzinyDobowe(PracHistoria ph, Kalendarz kalendarz, FromTo okres, bool b2003)
@@ -422,7 +422,7 @@ namespace dorbenor.general.place.Nadgodziny
                             (nadg100 != Time.Empty) ||
                             (nadgSW != Time.Empty)) continue;
 
-                        var czyOdbioryTam = ToolsNdo.GetNdoTime(dzien, Praca.Pracownik.Session);
+                        var czasNdo = ToolsNdo.GetNdoTime(dzien, Praca.Pracownik.Session);
                         var praca = dzien.Czas;
                         i = (from x in dzien where x.Definicja.Kod == "ZWP" select x).Count();
 
@@ -482,7 +482,7 @@ namespace dorbenor.general.place.Nadgodziny
                                 {
                                     if (date.DayOfWeek == DayOfWeek.Saturday || dzien.Definicja.Kod == "DW-5")
                                     {
-                                        var prTotal = praca + czyOdbioryTam;
+                                        var prTotal = praca + czasNdo;
                                         if (prTotal < new Time(8, 0))
                                         {
                                             zNadgodzin.n100 += praca;
@@ -555,9 +555,9 @@ namespace dorbenor.general.place.Nadgodziny
                                 nw = WyliczNormęDobową(ph, kalendarz, date, dzien);
                             }
 
-                            if (czyOdbioryTam > Time.Zero)
+                            if (czasNdo > Time.Zero)
                             {
-                                if (czyOdbioryTam < nw)
+                                if (czasNdo < nw)
                                 {
                                     continue;
                                 }
@@ -592,7 +592,7 @@ namespace dorbenor.general.place.Nadgodziny
                                 }
                                 else if (dzien.Definicja.Typ == TypDnia.Pracy)
                                 {
-                                    praca = praca + czyOdbioryTam;
+                                    praca = praca + czasNdo;
 
                                     if (praca > nw)
                                     {
@@ -699,11 +699,11 @@ namespace dorbenor.general.place.Nadgodziny
                 switch (kalendarz.Nadgodziny.AlgorytmTygodniowa)
                 {
                     case AlgorytmNorma.Faktycznie:
-                        var norma2 = Plan.Norma(okres).Czas;
-                        Log.WriteLine("Norma: {0}", norma2);
+                        var normaPlanu = Plan.Norma(okres).Czas;
+                        Log.WriteLine("Norma: {0}", normaPlanu);
                         var normaOkresNieobecności = WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
                         Log.WriteLine("Norma w okresie nieobecności: {0}", normaOkresNieobecności);
-                        norma = norma2 > normaOkresNieobecności ? norma2 - normaOkresNieobecności : Time.Zero;
+                        norma = normaPlanu > normaOkresNieobecności ? normaPlanu - normaOkresNieobecności : Time.Zero;
                         break;
 
                     case AlgorytmNorma.Swiadczone:
@@ -929,9 +929,9 @@ namespace dorbenor.general.place.Nadgodziny
             }
 
             var num = (new YearMonth(dobowe.To) - ym) / miesiące + 1;
-            var ym2 = ym + num * miesiące - 1;
-            var ym3 = ym2 - miesiące + 1;
-            var fromTo = new FromTo(ym3.FirstDay, ym2.LastDay) * okresZatrudnienia;
+            var ymTo = ym + num * miesiące - 1;
+            var ymFrom = ymTo - miesiące + 1;
+            var fromTo = new FromTo(ymFrom.FirstDay, ymTo.LastDay) * okresZatrudnienia;
 
             if (cięcieRoczne)
             {
@@ -953,8 +953,8 @@ namespace dorbenor.general.place.Nadgodziny
                     Kalendarz kalendarz2 = item.Etat.Kalendarz;
 
                     if (kalendarz != kalendarz2 &&
-                        !(bool)InvokeMethod((kalendarz as KalendarzBase)?.Nadgodziny, "ToSamo",
-                          (kalendarz2 as KalendarzBase)?.Nadgodziny))
+                        !(bool)InvokeMethod(kalendarz?.Nadgodziny, "ToSamo",
+                          kalendarz2?.Nadgodziny))
                     {
                         periods = periods.Add(item.Aktualnosc.From);
                     }
@@ -975,26 +975,26 @@ namespace dorbenor.general.place.Nadgodziny
             Log.WriteLine("Wyliczanie podstawy (korygowanego czasu pracy)...");
             using (Log.IncrementIndent())
             {
-                Time time = WyliczPodstawęZaOkres(ph, kalendarz, okres, out Time bezdopłaty2);
+                Time time = WyliczPodstawęZaOkres(ph, kalendarz, okres, out bezdopłaty);
                 if (time < Time.Zero)
                 {
                     throw new BilansowanieCzasuOkresException(okres, Pracownik);
                 }
 
                 var nadgodzinyNiepomniejszane = Time.Zero;
-                var str = kalendarz.Nadgodziny.Bilansowanie.ToString();
+                var bilansowanie = kalendarz.Nadgodziny.Bilansowanie.ToString();
 
-                if (-1 == str.IndexOf("_50", StringComparison.Ordinal))
+                if (-1 == bilansowanie.IndexOf("_50", StringComparison.Ordinal))
                 {
                     nadgodzinyNiepomniejszane += dobowe.n50;
                 }
 
-                if (-1 == str.IndexOf("_100", StringComparison.Ordinal))
+                if (-1 == bilansowanie.IndexOf("_100", StringComparison.Ordinal))
                 {
                     nadgodzinyNiepomniejszane += dobowe.n100;
                 }
 
-                if (-1 == str.IndexOf("_SW", StringComparison.Ordinal))
+                if (-1 == bilansowanie.IndexOf("_SW", StringComparison.Ordinal))
                 {
                     nadgodzinyNiepomniejszane += dobowe.nSW;
                 }
@@ -1002,8 +1002,7 @@ namespace dorbenor.general.place.Nadgodziny
                 Log.WriteLine("Nadgodziny niepomniejszane: {0}", nadgodzinyNiepomniejszane);
                 time -= nadgodzinyNiepomniejszane;
                 Log.WriteLine("Korygowany czas pracy: {0}", time);
-                Log.WriteLine("W tym czas pracy bez dopłaty do nadgodzin: {0}", bezdopłaty2);
-                bezdopłaty = bezdopłaty2;
+                Log.WriteLine("W tym czas pracy bez dopłaty do nadgodzin: {0}", bezdopłaty);
                 return time;
             }
         }
@@ -1152,14 +1151,14 @@ namespace dorbenor.general.place.Nadgodziny
                 time = kalkulatorNadgodzinService2.WyliczPodstawęZaOkres(ph, kalendarz, Praca, okres);
             }
 
-            var num = Time.Zero;
+            var czasZWP = Time.Zero;
 
-            foreach (Dzien item in Praca[okres])
+            foreach (Dzien dzien in Praca[okres])
             {
-                if ((from x in item where x.Definicja.Kod == "ZWP" select x).Count() <= 0)
+                if ((from x in dzien where x.Definicja.Kod == "ZWP" select x).Count() <= 0)
                     continue;
 
-                num += (from x in item where x.Definicja.Kod == "ZWP" select x).Aggregate(Time.Zero, (z, zwp) => z + zwp.Czas);
+                czasZWP += (from x in dzien where x.Definicja.Kod == "ZWP" select x).Aggregate(Time.Zero, (z, zwp) => z + zwp.Czas);
             }
 
             if (time == Time.Empty)
@@ -1172,8 +1171,8 @@ namespace dorbenor.general.place.Nadgodziny
                 Log.WriteLine(" * bez dopłaty do nadgodzin:  {0}", odchylka.BezDopłatyDoNadgodzin);
                 Log.WriteLine("Przeniesienia z poprzedniego: {0}", odchylka.ZPrzeniesienia);
                 Log.WriteLine("Przeniesienia na następny:    {0}", odchylka.DoPrzeniesienia);
-                Log.WriteLine("Strefy ZWP, NDO:    {0}", num);
-                time = time + odchylka.ZPrzeniesienia - odchylka.DoPrzeniesienia - odchylka.NiewliczaneDoNadgodzin + num;
+                Log.WriteLine("Strefy ZWP, NDO:    {0}", czasZWP);
+                time = time + odchylka.ZPrzeniesienia - odchylka.DoPrzeniesienia - odchylka.NiewliczaneDoNadgodzin + czasZWP;
                 bezdopłaty = odchylka.BezDopłatyDoNadgodzin;
             }
 
