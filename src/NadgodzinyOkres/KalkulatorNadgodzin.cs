@@ -707,21 +707,21 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 {
                     case AlgorytmNorma.Faktycznie:
                         {
-                            Time time = Plan.Norma(okres).Czas;
-                            Log.WriteLine("Norma: {0}", time);
-                            Time time2 = WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
-                            Log.WriteLine("Norma w okresie nieobecności: {0}", time2);
-                            norm = (time > time2 ? time - time2 : Time.Zero);
+                            Time normaPlanu = Plan.Norma(okres).Czas;
+                            Log.WriteLine("Norma: {0}", normaPlanu);
+                            Time normaOkresNieobecności = WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
+                            Log.WriteLine("Norma w okresie nieobecności: {0}", normaOkresNieobecności);
+                            norm = (normaPlanu > normaOkresNieobecności ? normaPlanu - normaOkresNieobecności : Time.Zero);
                         }
                         break;
 
                     case AlgorytmNorma.Swiadczone:
                         {
-                            Time time = NormaTygodniowa(ph, okres);
-                            Log.WriteLine("Norma: {0}", time);
-                            Time time2 = WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
-                            Log.WriteLine("Norma w okresie nieobecności: {0}", time2);
-                            norm = (time > time2 ? time - time2 : Time.Zero);
+                            Time normaTygodniowa = NormaTygodniowa(ph, okres);
+                            Log.WriteLine("Norma: {0}", normaTygodniowa);
+                            Time normaOkresNieobecności = WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
+                            Log.WriteLine("Norma w okresie nieobecności: {0}", normaOkresNieobecności);
+                            norm = (normaTygodniowa > normaOkresNieobecności ? normaTygodniowa - normaOkresNieobecności : Time.Zero);
                         }
                         break;
 
@@ -947,7 +947,7 @@ namespace dorbenor.general.place.NadgodzinyOkres
         public static object InvokeMethod<T>(T obj, string methodName, params object[] args)
         {
             System.Reflection.MethodInfo method = typeof(T).GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            if (!(method != null))
+            if (method == null)
             {
                 return null;
             }
@@ -1052,42 +1052,41 @@ namespace dorbenor.general.place.NadgodzinyOkres
             {
                 case AlgorytmNorma.Faktycznie:
                     {
-                        Time time2 = this.Plan[data].Czas;
-                        if (time2 == Time.Zero)
+                        Time time = this.Plan[data].Czas;
+                        if (time == Time.Zero)
                         {
-                            global::Soneta.Kalend.Dzien dzień = this.Plan[data];
-                            if (((dzień != null) ? dzień.Definicja : null) != null && this.Plan[data].Definicja.Typ == TypDnia.Święto)
+                            if (this.Plan[data]?.Definicja?.Typ == TypDnia.Święto)
                             {
-                                time2 = ph.Etat.NormaDobowa;
+                                time = ph.Etat.NormaDobowa;
                             }
                         }
                         if (dzien == null)
                         {
-                            return time2;
+                            return time;
                         }
                         if (dzien.Nieobecności == null)
                         {
-                            return time2;
+                            return time;
                         }
-                        foreach (global::Soneta.Kalend.Nieobecnosc nieobecnosc in dzien.Nieobecności.ToArray<global::Soneta.Kalend.Nieobecnosc>())
+                        foreach (Nieobecnosc nieobecnosc in dzien.Nieobecności.ToArray())
                         {
                             if (nieobecnosc != null)
                             {
-                                time2 -= nieobecnosc.Czas;
+                                time -= nieobecnosc.Czas;
                             }
                         }
-                        return time2;
+                        return time;
                     }
                 case AlgorytmNorma.Swiadczone:
                     return ph.Etat.NormaDobowa;
                 case AlgorytmNorma.FaktyczniePresencja:
                     {
-                        Time time2 = this.Plan[data].Czas;
-                        if (time2 < ph.Etat.NormaDobowa)
+                        Time time = this.Plan[data].Czas;
+                        if (time < ph.Etat.NormaDobowa)
                         {
-                            time2 = ph.Etat.NormaDobowa;
+                            time = ph.Etat.NormaDobowa;
                         }
-                        return time2;
+                        return time;
                     }
                 default:
                     throw new KalkulatorNadgodzin.NormaDobowaException();
@@ -1117,12 +1116,12 @@ namespace dorbenor.general.place.NadgodzinyOkres
             {
                 time = kalkulatorNadgodzinService.WyliczPodstawęZaOkres(ph, kalendarz, Praca, okres);
             }
-            Time time2 = Time.Zero;
+            Time czasZWP = Time.Zero;
             foreach (Dzien dzien in Praca[okres])
             {
                 if (dzien.Count((IStrefaExt x) => x.Definicja.Kod == "ZWP") > 0)
                 {
-                    time2 += (from x in dzien
+                    czasZWP += (from x in dzien
                               where x.Definicja.Kod == "ZWP"
                               select x).Aggregate(Time.Zero, (Time z, IStrefaExt zwp) => z + zwp.Czas);
                 }
@@ -1137,8 +1136,8 @@ namespace dorbenor.general.place.NadgodzinyOkres
                 Log.WriteLine(" * bez dopłaty do nadgodzin:  {0}", odchylka.BezDopłatyDoNadgodzin);
                 Log.WriteLine("Przeniesienia z poprzedniego: {0}", odchylka.ZPrzeniesienia);
                 Log.WriteLine("Przeniesienia na następny:    {0}", odchylka.DoPrzeniesienia);
-                Log.WriteLine("Strefy ZWP, NDO:    {0}", time2);
-                time += odchylka.ZPrzeniesienia - odchylka.DoPrzeniesienia - odchylka.NiewliczaneDoNadgodzin + time2;
+                Log.WriteLine("Strefy ZWP, NDO:    {0}", czasZWP);
+                time += odchylka.ZPrzeniesienia - odchylka.DoPrzeniesienia - odchylka.NiewliczaneDoNadgodzin + czasZWP;
                 bezdopłaty = odchylka.BezDopłatyDoNadgodzin;
             }
             Log.WriteLine("Całkowity czas pracy: {0}", time);
