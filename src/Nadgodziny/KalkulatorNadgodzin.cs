@@ -180,13 +180,13 @@ namespace dorbenor.general.place.Nadgodziny
             podst += doplaty;
 
 
-            var nadgodzinyDobowe2 = nadgodzinyDobowe;
+            var nadgodzin = nadgodzinyDobowe;
 
             if (n != Time.Empty)
             {
                 var doRozl = podst > n ? podst - n : Time.Zero;
 
-                nadgodzinyDobowe2 = Bilansowanie(kalendarz, nadgodzinyDobowe2, ref doRozl);
+                nadgodzin = Bilansowanie(kalendarz, nadgodzin, ref doRozl);
 
                 // korekta o czas pracy bez dopłaty do nadgodzin
                 doRozl = doRozl > bezdopłaty ? doRozl - bezdopłaty : Time.Zero;
@@ -197,46 +197,46 @@ namespace dorbenor.general.place.Nadgodziny
                 var wd = DoWDniaWolena(okres, doRozl);
                 doRozl = doRozl - np - wd;
 
-                nadgodzinyDobowe2 = Rozliczanie(kalendarz, nadgodzinyDobowe2, doRozl, b2003);
+                nadgodzin = Rozliczanie(kalendarz, nadgodzin, doRozl, b2003);
             }
 
             if (TrybRozliczania != TrybRozliczaniaNadgodzin.TylkoOkresowe)
             {
-                return nadgodzinyDobowe2;
+                return nadgodzin;
             }
             // Odejmowane są nadgodziny dobowe (świąteczne tylko przy rozliczaniu miesięcznym)
             if (!kalendarz.Nadgodziny.SwiateczneMiesiecznie)
             {
                 nadgodzinyDobowe.nSW = Time.Zero;
             }
-            nadgodzinyDobowe2 -= nadgodzinyDobowe;
+            nadgodzin -= nadgodzinyDobowe;
 
             if (!kalendarz.Nadgodziny.NieujemneBilansowanieOkresowe)
             {
-                return nadgodzinyDobowe2;
+                return nadgodzin;
             }
 
-            if (nadgodzinyDobowe2.N50 < Time.Zero)
+            if (nadgodzin.N50 < Time.Zero)
             {
-                nadgodzinyDobowe2.n50 = Time.Zero;
+                nadgodzin.n50 = Time.Zero;
             }
 
-            if (nadgodzinyDobowe2.N100 < Time.Zero)
+            if (nadgodzin.N100 < Time.Zero)
             {
-                nadgodzinyDobowe2.n100 = Time.Zero;
+                nadgodzin.n100 = Time.Zero;
             }
 
-            if (nadgodzinyDobowe2.n100Doba < Time.Zero)
+            if (nadgodzin.n100Doba < Time.Zero)
             {
-                nadgodzinyDobowe2.n100Doba = Time.Zero;
+                nadgodzin.n100Doba = Time.Zero;
             }
 
-            if (nadgodzinyDobowe2.NSW < Time.Zero)
+            if (nadgodzin.NSW < Time.Zero)
             {
-                nadgodzinyDobowe2.nSW = Time.Zero;
+                nadgodzin.nSW = Time.Zero;
             }
 
-            return nadgodzinyDobowe2;
+            return nadgodzin;
         }
 
         // Nadgodziny rozliczone dobowo wg stref NP w poszczególnych dniach
