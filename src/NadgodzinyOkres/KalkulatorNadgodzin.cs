@@ -746,14 +746,14 @@ namespace dorbenor.general.place.NadgodzinyOkres
             Log.WriteLine("Norma dobowa: {0}", normaDzienna);
             Log.WriteLine("Norma tygodniowa: {0}", normaTygodniowa);
 
-            bool przesunięciePlusOne = Module.Config.Nadgodziny.PrzesunięcieTygodnia;
-            Log.WriteLine("Przesunięcie tygodnia: {0}", przesunięciePlusOne);
-            Date from = przesunięciePlusOne ? okres.From.FirstWeekDay : okres.From;
+            bool przesunięcieTygodnia = Module.Config.Nadgodziny.PrzesunięcieTygodnia;
+            Log.WriteLine("Przesunięcie tygodnia: {0}", przesunięcieTygodnia);
+            Date from = przesunięcieTygodnia ? okres.From.FirstWeekDay : okres.From;
             Time norma = Time.Zero;
             while (from <= okres.To)
             {
-                FromTo dr = new FromTo(from, from + 6);
-                FromTo przedziałBrzegowy = dr.Intersection(okres);
+                FromTo tydzień = new FromTo(from, from + 6);
+                FromTo przedziałBrzegowy = tydzień.Intersection(okres);
                 Time brzegowy;
                 if (przedziałBrzegowy.Days != 7)
                 {
