@@ -271,11 +271,11 @@ namespace dorbenor.general.place.Nadgodziny
 
                 if (pr == null)
                     continue;
-                foreach (var strefy in pr.Strefy)
+                foreach (var sp in pr.Strefy)
                 {
-                    if (strefy.Definicja.Kod != "NP" && strefy.Definicja.Wchodzi)
+                    if (sp.Definicja.Kod != "NP" && sp.Definicja.Wchodzi)
                     {
-                        suma += strefy.Czas;
+                        suma += sp.Czas;
                     }
                 }
             }

@@ -87,11 +87,11 @@ namespace dorbenor.general.place
                     }
                 }
             }
-            var pracownik = element.Pracownik[okres.To];
-            if (pracownik.StopienNiepelnosp.Stopien == StNiepełnosprawności.I || pracownik.StopienNiepelnosp.Stopien == StNiepełnosprawności.II)
+            var pracHistoria = element.Pracownik[okres.To];
+            if (pracHistoria.StopienNiepelnosp.Stopien == StNiepełnosprawności.I || pracHistoria.StopienNiepelnosp.Stopien == StNiepełnosprawności.II)
             {
-                var normaPracownika = Soneta.Kalend.KalkulatorKodeksowy.NormaWym(pracownik.Etat.Wymiar,
-                 pracownik.Etat.Kalendarz.NormaDobowa,
+                var normaPracownika = Soneta.Kalend.KalkulatorKodeksowy.NormaWym(pracHistoria.Etat.Wymiar,
+                 pracHistoria.Etat.Kalendarz.NormaDobowa,
                  okres.ToYearMonth());
 
                 if (normaPracownika.Czas == Time.Zero)

@@ -20,10 +20,10 @@ namespace dorbenor.general.place
             foreach (var day in okres)
             {
                 var dayPlan = kalk[day];
-                var pracHistoria = pracownik.DniPracy[day];
-                if (pracHistoria != null && dayPlan.Definicja.Typ == TypDnia.Pracy && (day.DayOfWeek != System.DayOfWeek.Sunday) && pracownik[day].Etat.Kalendarz.Features.GetBool("NadgodzinyBezDoplaty"))
+                var dzienPracy = pracownik.DniPracy[day];
+                if (dzienPracy != null && dayPlan.Definicja.Typ == TypDnia.Pracy && (day.DayOfWeek != System.DayOfWeek.Sunday) && pracownik[day].Etat.Kalendarz.Features.GetBool("NadgodzinyBezDoplaty"))
                 {
-                    var strefyPracownika = pracHistoria.Strefy.Where(x => strefy.Contains(x.Definicja.Kod));
+                    var strefyPracownika = dzienPracy.Strefy.Where(x => strefy.Contains(x.Definicja.Kod));
                     foreach (var strefa in strefyPracownika)
                     {
                         result += strefa.Czas;
@@ -43,8 +43,8 @@ namespace dorbenor.general.place
             foreach (var day in okres)
             {
                 var dayPlan = kalk[day];
-                var pracHistoria = pracownik.DniPracy[day];
-                if (pracHistoria == null)
+                var dzienPracy = pracownik.DniPracy[day];
+                if (dzienPracy == null)
                 {
                     result += dayPlan.Czas;
                 }
@@ -56,8 +56,8 @@ namespace dorbenor.general.place
                         if (!nie.Całodzienna())
                             result += nie.Czas;
                     }
-                    result += pracHistoria.Czas;
-                    result += GetNdoAllDayTime(pracHistoria, pracownik.Session);
+                    result += dzienPracy.Czas;
+                    result += GetNdoAllDayTime(dzienPracy, pracownik.Session);
                 }
             }
 
